@@ -6,6 +6,42 @@ namespace BxShadowLib
 {
     public class BxClientMonitor : IDisposable
     {
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        unsafe delegate void ConnectCallback(IBEClientMonitor* monitor, int dwUser, string pszAddress, [MarshalAs(UnmanagedType.U1)] bool success);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        unsafe delegate void DisconnectCallback(IBEClientMonitor* monitor, int dwUser);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        unsafe delegate void ChannelAddedCallback(IBEClientMonitor* monitor, int dwUser, int channelID, string pszName, double sampleRate);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        unsafe delegate void ChannelSamplesCallback(IBEClientMonitor* monitor, int dwUser, int channelID, double* pSamples, int cSamples);
+
+        // Held for the library's life: the native side keeps the function pointers made from them.
+        static readonly unsafe ConnectCallback onConnect = (m, dwUser, pszAddress, success) => Of(m)?.OnConnect(dwUser, pszAddress, success);
+        static readonly unsafe DisconnectCallback onDisconnect = (m, dwUser) => Of(m)?.OnDisconnect(dwUser);
+        static readonly unsafe ChannelAddedCallback onChannelAdded = (m, dwUser, channelID, pszName, sampleRate) => Of(m)?.OnChannelAdded(dwUser, channelID, pszName, sampleRate);
+        static readonly unsafe ChannelSamplesCallback onChannelSamples = (m, dwUser, channelID, pSamples, cSamples) => Of(m)?.OnChannelSamples(dwUser, channelID, pSamples, cSamples);
+
+        unsafe static BxClientMonitor()
+        {
+            ExternMethods.SetCallbacks(Marshal.GetFunctionPointerForDelegate(onConnect), Marshal.GetFunctionPointerForDelegate(onDisconnect),
+                Marshal.GetFunctionPointerForDelegate(onChannelAdded), Marshal.GetFunctionPointerForDelegate(onChannelSamples));
+        }
+
+        /// <summary>
+        /// Finds the BxClientMonitor of a native monitor through its root at byte offset 4.
+        /// </summary>
+        static unsafe BxClientMonitor Of(IBEClientMonitor* monitor)
+        {
+            return ((l*)((byte*)monitor + 4))->Target;
+        }
+
+        public unsafe BxClientMonitor()
+        {
+            NativeClientMonitor* monitor = (NativeClientMonitor*)ExternMethods.@new(8u);
+            *(l*)((byte*)monitor + 4) = new l(this);
+            nativeMonitor = monitor;
+        }
+
         private unsafe void DestroyNativeMonitor()
         {
             NativeClientMonitor* monitor = nativeMonitor;
@@ -13,8 +49,8 @@ namespace BxShadowLib
             {
                 // The member at byte offset 4 is passed to dt before the 8-byte block itself is
                 // deleted; swapping these two calls would read memory that has already been freed.
-                Module1.dt((l*)((byte*)monitor + 4));
-                Module1.delete((void*)monitor, 8u);
+                ExternMethods.dt((l*)((byte*)monitor + 4));
+                ExternMethods.delete((void*)monitor, 8u);
                 // Cleared so a repeated Dispose skips the free, and Monitor or UnMonitor pass null
                 // rather than a freed address.
                 nativeMonitor = null;
@@ -87,16 +123,16 @@ namespace BxShadowLib
             System.Console.WriteLine("BxClientMonitor::OnStop(" + dwUser + ")");
         }
 
-        public unsafe void Monitor(NativeClient* nativeClient, int dwUser)
+        internal unsafe void Monitor(NativeClient* nativeClient, int dwUser)
         {
             // Passes the same native monitor on every call, so one instance can watch several
             // clients under different dwUser values.
-            Module1.cu(nativeClient, (IBEClientMonitor*)nativeMonitor, dwUser);
+            ExternMethods.Monitor(nativeClient, (IBEClientMonitor*)nativeMonitor, dwUser);
         }
 
-        public unsafe void UnMonitor(NativeClient* nativeClient)
+        internal unsafe void UnMonitor(NativeClient* nativeClient)
         {
-            Module1.cv(nativeClient, (IBEClientMonitor*)nativeMonitor);
+            ExternMethods.UnMonitor(nativeClient, (IBEClientMonitor*)nativeMonitor);
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

@@ -8,6 +8,11 @@ namespace BxShadowLib
 
 		unsafe NativeClient* nativeClient;
 
+		public unsafe BxClient()
+		{
+			nativeClient = ExternMethods.Construct((NativeClient*)ExternMethods.@new(8u));
+		}
+
 		unsafe void DestroyNativeClient()
 		{
 			NativeClient* nativeClientT = nativeClient;

@@ -16,6 +16,12 @@ namespace BxShadowLib
 		[DllImport("BxShadowLib_CLI.dll", EntryPoint = "ct", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi)]
 		public static extern void ShowLogWindow(NativeClient* client, [MarshalAs(UnmanagedType.U1)] bool show);
 
+		[DllImport("BxShadowLib_CLI.dll", EntryPoint = "cu", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi)]
+		public static extern void Monitor(NativeClient* client, IBEClientMonitor* monitor, int dwUser);
+
+		[DllImport("BxShadowLib_CLI.dll", EntryPoint = "cv", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi)]
+		public static extern void UnMonitor(NativeClient* client, IBEClientMonitor* monitor);
+
 		[DllImport("BxShadowLib_CLI.dll", EntryPoint = "cw", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi)]
 		public static extern void SetAutoConnect(NativeClient* client, [MarshalAs(UnmanagedType.U1)] bool autoConnect);
 
@@ -35,6 +41,13 @@ namespace BxShadowLib
 		[DllImport("BxShadowLib_CLI.dll", EntryPoint = "cz", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi)]
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static extern bool IsConnected(NativeClient* client);
+
+		/// <summary>
+		/// Hands the native side the functions through which it calls every monitor back, from its
+		/// own thread.
+		/// </summary>
+		[DllImport("BxShadowLib_CLI.dll", EntryPoint = "SetCallbacks", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public static extern void SetCallbacks(System.IntPtr onConnect, System.IntPtr onDisconnect, System.IntPtr onChannelAdded, System.IntPtr onChannelSamples);
 
 	}
 }
