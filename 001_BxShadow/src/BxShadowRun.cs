@@ -84,6 +84,7 @@ namespace BxShadow
         catch
         {
         }
+        AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
         TrialChecker tc = new TrialChecker();
         tc.makeDecision(tc.checkTrial());

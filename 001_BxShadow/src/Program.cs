@@ -1,0 +1,19 @@
+using System;
+using System.Windows.Forms;
+
+namespace BxShadow
+{
+  static class Program
+  {
+    [STAThread]
+    static void Main()
+    {
+      Application.EnableVisualStyles();
+      Application.SetCompatibleTextRenderingDefault(false);
+      BxShadowRun form = new BxShadowRun();
+      // The window closes itself when it can't reach the host; then there is nothing to run.
+      if (!form.IsDisposed)
+        Application.Run(form);
+    }
+  }
+}
