@@ -16,7 +16,7 @@ namespace BxShadow.Tests
 
     public Host(params double[] samples)
     {
-      Environment.SetEnvironmentVariable("BX_HOST_PORT", port.ToString());
+      UsePort();
       string file = Path.GetTempFileName();
       File.WriteAllLines(file, Array.ConvertAll(samples, v => v.ToString("R")));
       process = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bxhost"), file)
@@ -24,7 +24,8 @@ namespace BxShadow.Tests
         UseShellExecute = false,
         RedirectStandardOutput = true,
       });
-      process.StandardOutput.ReadLine(); // "listening on ..."
+      process.StandardOutput.ReadLine(); // "listening on ...": the file has been read
+      File.Delete(file);
     }
 
     public static void UsePort()
