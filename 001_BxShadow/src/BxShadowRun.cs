@@ -127,6 +127,7 @@ namespace BxShadow
           MessageBox.Show(this, "Unable to establish a connection with BioExplorer, please make sure BioExplorer is started and restart BxShadow.",
             "BxShadow: Connection Problem");
           this.Close();
+          return;
         }
 
         // These assignments already raise TextChanged, so tf and bcm must exist by now.
@@ -149,10 +150,12 @@ namespace BxShadow
       catch (ExternalException ee)
       {
         Console.WriteLine("An exception occurred: " + ee.ToString());
+        this.Close();
       }
       catch (Exception e)
       {
         Console.WriteLine("Exception occurred: " + e);
+        this.Close();
       }
     }
 

@@ -11,7 +11,7 @@ namespace BxShadow
       Application.EnableVisualStyles();
       Application.SetCompatibleTextRenderingDefault(false);
       BxShadowRun form = new BxShadowRun();
-      // The window closes itself when it can't reach the host; then there is nothing to run.
+      // The window closes itself when it can't reach the host or fails to start; then there is nothing to run.
       if (!form.IsDisposed)
         Application.Run(form);
     }
