@@ -32,13 +32,13 @@ namespace BxShadowLib
         /// </summary>
         static unsafe BxClientMonitor Of(IBEClientMonitor* monitor)
         {
-            return ((l*)((byte*)monitor + 4))->Target;
+            return ((MonitorRoot*)((byte*)monitor + 4))->Target;
         }
 
         public unsafe BxClientMonitor()
         {
             NativeClientMonitor* monitor = (NativeClientMonitor*)ExternMethods.@new(8u);
-            *(l*)((byte*)monitor + 4) = new l(this);
+            *(MonitorRoot*)((byte*)monitor + 4) = new MonitorRoot(this);
             nativeMonitor = monitor;
         }
 
@@ -47,9 +47,9 @@ namespace BxShadowLib
             NativeClientMonitor* monitor = nativeMonitor;
             if (monitor != null)
             {
-                // The member at byte offset 4 is passed to dt before the 8-byte block itself is
-                // deleted; swapping these two calls would read memory that has already been freed.
-                ExternMethods.dt((l*)((byte*)monitor + 4));
+                // The member at byte offset 4 is passed to ReleaseRoot before the 8-byte block itself
+                // is deleted; swapping these two calls would read memory that has already been freed.
+                ExternMethods.ReleaseRoot((MonitorRoot*)((byte*)monitor + 4));
                 ExternMethods.delete((void*)monitor, 8u);
                 // Cleared so a repeated Dispose skips the free, and Monitor or UnMonitor pass null
                 // rather than a freed address.

@@ -10,8 +10,8 @@ namespace BxShadowLib
 	unsafe partial struct NativeClient { }
 
 	/// <summary>
-	/// The native monitor: 8 bytes, with its root l at byte offset 4. The client library knows it
-	/// only as the IBEClientMonitor it calls back.
+	/// The native monitor: 8 bytes, with its MonitorRoot at byte offset 4. The client library knows
+	/// it only as the IBEClientMonitor it calls back.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	unsafe partial struct NativeClientMonitor { }
@@ -24,14 +24,14 @@ namespace BxShadowLib
 	/// when the native side calls the monitor back.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	struct l
+	struct MonitorRoot
 	{
 		static readonly Dictionary<int, BxClientMonitor> roots = new Dictionary<int, BxClientMonitor>();
 		static int lastHandle;
 
 		int handle;
 
-		internal l(BxClientMonitor monitor)
+		internal MonitorRoot(BxClientMonitor monitor)
 		{
 			lock (roots)
 			{
@@ -82,7 +82,7 @@ namespace BxShadowLib
 		/// <summary>
 		/// Releases the monitor's root, so its BxClientMonitor is no longer kept or found.
 		/// </summary>
-		public static void dt(l* root)
+		public static void ReleaseRoot(MonitorRoot* root)
 		{
 			root->Free();
 		}
