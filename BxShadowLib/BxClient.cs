@@ -39,7 +39,7 @@ namespace BxShadowLib
 			{
 				// The native side takes a null-terminated ANSI byte pointer, so the address is
 				// copied to unmanaged memory and freed as soon as the call returns.
-				sbyte* pAddress = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pszAddress);
+				sbyte* pAddress = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pszAddress);
 				ExternMethods.Connect(nativeClient, pAddress);
 				System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)pAddress);
 			}

@@ -37,20 +37,18 @@ namespace BxShadowLib
 
         public unsafe BxClientMonitor()
         {
-            NativeClientMonitor* monitor = (NativeClientMonitor*)ExternMethods.@new(8u);
-            *(MonitorRoot*)((byte*)monitor + 4) = new MonitorRoot(this);
-            nativeMonitor = monitor;
+            nativeMonitor = (NativeClientMonitor*)ExternMethods.@new(8u);
+            *(MonitorRoot*)((byte*)nativeMonitor + 4) = new MonitorRoot(this);
         }
 
         private unsafe void DestroyNativeMonitor()
         {
-            NativeClientMonitor* monitor = nativeMonitor;
-            if (monitor != null)
+            if (nativeMonitor != null)
             {
                 // The member at byte offset 4 is passed to ReleaseRoot before the 8-byte block itself
                 // is deleted; swapping these two calls would read memory that has already been freed.
-                ExternMethods.ReleaseRoot((MonitorRoot*)((byte*)monitor + 4));
-                ExternMethods.delete((void*)monitor, 8u);
+                ExternMethods.ReleaseRoot((MonitorRoot*)((byte*)nativeMonitor + 4));
+                ExternMethods.delete(nativeMonitor, 8u);
                 // Cleared so a repeated Dispose skips the free, and Monitor or UnMonitor pass null
                 // rather than a freed address.
                 nativeMonitor = null;

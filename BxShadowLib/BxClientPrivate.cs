@@ -15,11 +15,10 @@ namespace BxShadowLib
 
 		unsafe void DestroyNativeClient()
 		{
-			NativeClient* nativeClientT = nativeClient;
-			if(nativeClientT != null)
+			if(nativeClient != null)
 			{
-				ExternMethods.Destroy(nativeClientT);
-				ExternMethods.delete((void*)nativeClientT, 8);
+				ExternMethods.Destroy(nativeClient);
+				ExternMethods.delete(nativeClient, 8);
 				// Clearing the field makes a repeated call, such as a second Dispose, do nothing.
 				nativeClient = null;
 			}
