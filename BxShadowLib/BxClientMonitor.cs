@@ -65,10 +65,7 @@ namespace BxShadowLib
             System.Console.WriteLine("BxClientMonitor::OnServerRemoved(" + dwUser + ", " + pszAddress + ")");
         }
 
-        /// <summary>
-        /// U1 marshals success as a one-byte boolean for the native caller.
-        /// </summary>
-        public virtual void OnConnect(int dwUser, string pszAddress, [MarshalAs(UnmanagedType.U1)] bool success)
+        public virtual void OnConnect(int dwUser, string pszAddress, bool success)
         {
             System.Console.WriteLine("BxClientMonitor::OnConnect(" + dwUser + ", " + pszAddress + ", " + success + ")");
         }
@@ -133,7 +130,7 @@ namespace BxShadowLib
             ExternMethods.UnMonitor(nativeClient, (IBEClientMonitor*)nativeMonitor);
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             // Native state is released only when disposing is true; a call with false frees
             // nothing.
